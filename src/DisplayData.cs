@@ -1018,7 +1018,7 @@ namespace Plugins
 
             if (((KeyKod & (1L << Nyg)) == 0) && ((KeyKodL & (1L << Nyg)) > 0))
             {
-                KeyKodL &= ((long)0xfffffffe << Nyg);
+                KeyKodL &= ~(1L << Nyg);
             }
             return ret;
         }
@@ -1039,7 +1039,7 @@ namespace Plugins
             if (((KeyKod & (1L << Nyg)) == 0) && ((KeyKodL & (1L << Nyg)) > 0))
             {
                 ret = true;
-                KeyKodL &= ((long) 0xfffffffe << Nyg);
+                KeyKodL &= ~(1L << Nyg);
             }
             return ret;
         }

@@ -66,4 +66,11 @@ public class PendantTests : IDisposable
         Application.DoEvents();
         Assert.Equal("Link: down", plugin.myform.RFLabel.Text);
     }
+
+    [Fact]
+    public void HeldButtonFiresOnceWhileAnotherIsPressedAndReleased()
+    {
+        Start("[Pendant]\nF1Macro=7\n");
+        Assert.Equal("Callbutton 7\nCallbutton 523\n", Poll("1 0 1 60", "21 0 1 60", "1 0 1 60", "1 0 1 60"));
+    }
 }
