@@ -1,4 +1,4 @@
-// Stand-in of the pendant's USB radio receiver (a device). Opening it succeeds. Each status read
+// Stand-in of the pendant's USB radio receiver (a device). Creating it opens it. Each status read
 // takes one line of standard input, "keys mpg link rssi": keys a hexadecimal bit mask, mpg the
 // wheel's running 16-bit count, link 1 or 0, rssi the raw signal. At the end of input a read
 // fails, as an unplugged receiver does. Writing the radio channel prints "channel N".
