@@ -182,8 +182,10 @@ public class PendantTests : IDisposable
         Start("");
         Assert.Equal("Callbutton 512\nCallbutton 512\n", Poll("80000 0 1 60", "80000 0 1 60", "0 0 1 60", "2000 0 1 60"));
 
-        Start("[LED]\n25=True\n");
+        Start("[LED]\n25=True\n[Pendant]\nF1Macro=7\n");
         Assert.Equal("Callbutton 513\nCallbutton 130\nCallbutton 113\n", Poll("80000 0 1 60", "0 0 1 60", "2000 0 1 60"));
+        // F1 held through an MPG switch press and release fires once.
+        Assert.Equal("Callbutton 7\nCallbutton 513\nCallbutton 130\n", Poll("1 0 1 60", "80001 0 1 60", "1 0 1 60", "1 0 1 60"));
     }
 
     [Theory]
