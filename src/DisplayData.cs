@@ -86,15 +86,15 @@ namespace Plugins
 
         private long[] KeyB = new long[]
         {
-            (long)1,
-            (long)2,
-            (long)4,
-            (long)8,
-            (long)16,
-            (long)32,
-            (long)64,
-            (long)0x80,
-            (long)0x100
+            1,
+            2,
+            4,
+            8,
+            16,
+            32,
+            64,
+            128,
+            256
         };
 
         public int KeyTime;
@@ -478,7 +478,7 @@ namespace Plugins
                             // Moving average over the last MPGFilter deltas. For example, with a
                             // filter of 4 and samples 4,4,0,0 the result is 2, which smooths the
                             // jog speed between packets.
-                            MPGVel = (double) Summa/(double) MPGFilter;
+                            MPGVel = (double) Summa/MPGFilter;
                         }
                         else
                         {
@@ -530,8 +530,8 @@ namespace Plugins
                     }
                     // The step count is passed as a magnitude, and its sign selects the direction
                     // flag.
-                    if (MPG > 0) UC.AddLinearMoveRel(EncJogAxis, GetAxisStepPer(EncJogAxis), (int)Math.Abs(MPG), GetMPGSpeed(), false);
-                    if (MPG < 0) UC.AddLinearMoveRel(EncJogAxis, GetAxisStepPer(EncJogAxis), (int)Math.Abs(MPG), GetMPGSpeed(), true);
+                    if (MPG > 0) UC.AddLinearMoveRel(EncJogAxis, GetAxisStepPer(EncJogAxis), Math.Abs(MPG), GetMPGSpeed(), false);
+                    if (MPG < 0) UC.AddLinearMoveRel(EncJogAxis, GetAxisStepPer(EncJogAxis), Math.Abs(MPG), GetMPGSpeed(), true);
                 }
 
                 // spindle forgókapcsolóra
