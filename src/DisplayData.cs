@@ -457,7 +457,6 @@ namespace Plugins
                     else
                     {
                         bool dir = false;
-                        int i = 0;
 
                         MPGFilterCount++;
                         // The filter is a ring buffer of at most 26 slots. The index restarts at 0
@@ -471,7 +470,7 @@ namespace Plugins
                         if (MPGFilter > 1)
                         {
                             Summa = 0;
-                            for (i = 0; i < MPGFilter; i++)
+                            for (int i = 0; i < MPGFilter; i++)
                             {
                                 Summa = Summa + MPGStepCount[i];
                             }
