@@ -10,7 +10,7 @@ namespace Plugins
 
         public int OpenCounter;
 
-        public char[,] DD = new char[4,0x19];
+        public char[,] DD = new char[4,25];
         public char[] DDI = new char[4];
 
         private int[] dummy = new int[10];
